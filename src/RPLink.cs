@@ -1,26 +1,5 @@
 using UnityEngine;
-using Warudo.Core.Attributes;
-using Warudo.Plugins.Core.Utils;
-using Warudo.Core.Graphs;
-using UnityEngine.Rendering;
-using Warudo.Core;
-using Warudo.Core.Scenes;
-using Warudo.Plugins.Core;
-using Warudo.Plugins.Core.Assets;
-using Warudo.Plugins.Core.Assets.Character;
-using Warudo.Plugins.Core.Assets.Character.HumanoidPose;
-using Warudo.Plugins.Core.Assets.Character.VirtualHands;
-using Warudo.Plugins.Core.Assets.MotionCapture;
-using Warudo.Plugins.Core.Assets.Prop;
-using Warudo.Plugins.Core.Nodes;
-using Warudo.Core.Data.Datatypes;
-using Warudo.Core.Data.Layouts;
-using Warudo.Core.Data.Models;
-using Warudo.Core.Localization;
 using Cysharp.Threading.Tasks;
-using Warudo.Core.Utils;
-using Warudo.Plugins.Core.Assets.VirtualBonesRoot;
-using MagicaCloth2;
 
 /// <summary>
 /// Direction, pole and length for one bone chain; WithPole replaces the pole on a copy, so callers

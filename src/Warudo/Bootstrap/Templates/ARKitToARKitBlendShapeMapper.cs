@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Warudo.Core.Data.Layouts;
 using Warudo.Core.Graphs;
 using Warudo.Plugins.Core.Assets.Character;
 using Warudo.Plugins.Core.Utils;

@@ -4,19 +4,13 @@ using Warudo.Core;
 using Warudo.Core.Data;
 using Warudo.Core.Graphs;
 using Warudo.Core.Localization;
-using Warudo.Core.Localization.Sources;
-using Warudo.Core.Localization.Sources.Download;
 using Warudo.Core.Plugins;
-using Warudo.Core.Server;
-using Warudo.Core.App;
-using Warudo.Core.Assets;
 using Warudo.Core.Scenes;
 using Warudo.Plugins.Core;
 using Warudo.Plugins.Core.Assets.Character;
 using Warudo.Plugins.Core.Assets.MotionCapture;
 using Warudo.Plugins.Core.Nodes;
 using UnityEngine;
-using Warudo.Plugins.Core.Nodes.Summoners;
 using Warudo.Plugins.Core.Utils;
 using System.Linq;
 
@@ -45,7 +39,7 @@ namespace Warudo.Bootstrap.Templates
 
         protected abstract IBlendShapeMapper CreateBlendShapeMapper();
 
-        public override (List<Asset> Assets, List<Graph> Graphs) Apply(CharacterAsset character)
+        public override (List<Asset> CreatedAssets, List<Graph> CreatedGraphs) Apply(CharacterAsset character)
         {
             var assets = new List<Asset>();
             var graphs = new List<Graph>();
