@@ -44,7 +44,7 @@ namespace LannoTix
         /// 10000, e.g. 7071 becomes 0.7071.
         /// </summary>
         private static Quaternion DeserializeQ(BytesConsumer bits) {
-            int lcs = bits.ConsumeBits(2);
+            int lcs = bits.ConsumeBits(2, false);
             // reconstruct largest component of quaternion
             var a = bits.ConsumeBits(14, true) / 10000f;
             var b = bits.ConsumeBits(14, true) / 10000f;
