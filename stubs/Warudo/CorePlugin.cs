@@ -33,13 +33,15 @@ namespace Warudo.Plugins.Core
 
         /// <summary>
         /// What the host does when the user applies a template to a character: options of the
-        /// template's type, created with the character set, then Apply.
+        /// template's type, created with the character set, then set as the user sets them in
+        /// the template's dialog (edit), then Apply.
         /// </summary>
-        public (List<Asset> CreatedAssets, List<Graph> CreatedGraphs) ApplyCharacterTrackingTemplate(CharacterTrackingTemplate template, CharacterAsset character)
+        public (List<Asset> CreatedAssets, List<Graph> CreatedGraphs) ApplyCharacterTrackingTemplate(CharacterTrackingTemplate template, CharacterAsset character, Action<CharacterTemplateOptions> edit = null)
         {
             var options = (CharacterTemplateOptions)Activator.CreateInstance(template.OptionsType);
             options.Character = character;
             options.Create();
+            edit?.Invoke(options);
             template.Options = options;
             return template.Apply(character);
         }
