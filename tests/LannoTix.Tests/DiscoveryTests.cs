@@ -44,16 +44,16 @@ public class DiscoveryTests : IDisposable
         }
     }
 
-    internal static void Announce(int port, string pluginName = "WarudoLink", string serverName = "Studio")
+    internal static void Announce(int port, string pluginName = "WarudoLink", string serverName = "Studio", int streamPort = 9000)
     {
         using var udp = Streams.Server();
-        var json = $"{{\"pluginName\":\"{pluginName}\",\"serverName\":\"{serverName}\",\"streamPort\":9000,\"subjects\":[\"Actor_1\",\"Actor_2\"]}}";
+        var json = $"{{\"pluginName\":\"{pluginName}\",\"serverName\":\"{serverName}\",\"streamPort\":{streamPort},\"subjects\":[\"Actor_1\",\"Actor_2\"]}}";
         udp.Send(Encoding.ASCII.GetBytes(json), json.Length, new IPEndPoint(IPAddress.Loopback, port));
     }
 
     AutoCompleteList Servers() => plugin.GetServers().GetAwaiter().GetResult();
 
-    static AutoCompleteList AwaitServers(Func<AutoCompleteList> servers, int count)
+    internal static AutoCompleteList AwaitServers(Func<AutoCompleteList> servers, int count)
     {
         for (var i = 0; i < 300 && servers().categories.Count != count; i++)
             Thread.Sleep(10);

@@ -65,8 +65,9 @@ public class ReceiverTests : IDisposable
         var first = Subscribe();
         Assert.True(clock.ElapsedMilliseconds < 1000);
 
+        clock.Restart();
         Assert.Equal(first, Streams.AwaitSubscription(server, "Actor_1"));
-        Assert.InRange(clock.ElapsedMilliseconds, 1800, 2800);
+        Assert.InRange(clock.ElapsedMilliseconds, 1800, 2500);
     }
 
     [Fact]

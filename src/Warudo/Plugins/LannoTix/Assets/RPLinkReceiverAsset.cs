@@ -97,6 +97,7 @@ namespace Warudo.Plugins.LannoTix.Assets
 
             Destroy(ref neocoreRetargeter);
             neocoreRetargeter = gameObject.AddComponent<NeoCoreRetargeter>();
+            neocoreRetargeter.shoulder_offset = ShoulderOffset;
             neocoreRetargeter.Setup(CharacterDaemon.Animator);
 
             // The receiver is rebuilt because RPLinkReceiver finds the retargeter only once, in
