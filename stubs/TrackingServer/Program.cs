@@ -10,7 +10,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace TrackingServer
@@ -34,15 +33,15 @@ namespace TrackingServer
             var name = Option("name", "TrackingServer");
             var subjects = Option("subjects", "Actor_1").Split(',');
             var packets = options.ContainsKey("packets") ? int.Parse(options["packets"]) : (int?)null;
-            Run(options["frames"], discovery, port, name, subjects, packets, CancellationToken.None).Wait();
+            Run(options["frames"], discovery, port, name, subjects, packets).Wait();
             return 0;
         }
 
         /// <summary>
-        /// Serves until cancelled. The frame file is read again whenever it changes. With packets
+        /// Serves until stopped. The frame file is read again whenever it changes. With packets
         /// set, a subscriber gets that many packets, then the end byte, and is dropped.
         /// </summary>
-        public static async Task Run(string framesPath, IPEndPoint discovery, int port, string name, string[] subjects, int? packets, CancellationToken cancel)
+        static async Task Run(string framesPath, IPEndPoint discovery, int port, string name, string[] subjects, int? packets)
         {
             using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             var subscribers = new ConcurrentDictionary<IPEndPoint, int>();
@@ -57,23 +56,23 @@ namespace TrackingServer
 
             _ = Task.Run(async () =>
             {
-                while (!cancel.IsCancellationRequested)
+                while (true)
                 {
-                    var received = await udp.ReceiveAsync(cancel);
+                    var received = await udp.ReceiveAsync();
                     var message = Encoding.ASCII.GetString(received.Buffer);
                     if (message.StartsWith("warudo:") && subjects.Contains(message.Substring(7)) && subscribers.TryAdd(received.RemoteEndPoint, 0))
                         Console.WriteLine($"{name}: {received.RemoteEndPoint} subscribed to {message.Substring(7)}");
                 }
-            }, cancel);
+            });
 
             Frame frame = null;
             var frameTime = DateTime.MinValue;
             var nextAnnouncement = DateTime.MinValue;
-            while (!cancel.IsCancellationRequested)
+            while (true)
             {
                 if (DateTime.Now >= nextAnnouncement)
                 {
-                    await udp.SendAsync(announcement, discovery, cancel);
+                    await udp.SendAsync(announcement, discovery);
                     nextAnnouncement = DateTime.Now.AddSeconds(1);
                 }
                 if (File.GetLastWriteTime(framesPath) != frameTime)
@@ -93,13 +92,13 @@ namespace TrackingServer
                 foreach (var (subscriber, sent) in subscribers)
                 {
                     var end = sent == packets;
-                    await udp.SendAsync(end ? new[] { FrameEncoder.End } : packet, subscriber, cancel);
+                    await udp.SendAsync(end ? new[] { FrameEncoder.End } : packet, subscriber);
                     if (end)
                         subscribers.TryRemove(subscriber, out _);
                     else
                         subscribers[subscriber] = sent + 1;
                 }
-                await Task.Delay(50, cancel);
+                await Task.Delay(50);
             }
         }
     }

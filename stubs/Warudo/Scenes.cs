@@ -23,8 +23,9 @@ namespace Warudo.Core.Scenes
         /// </summary>
         public T AddAsset<T>() where T : Asset, new()
         {
-            var asset = new T { Scene = this };
-            HostContext.Current?.PluginManager.RegisteredTypes.TryGetValue(typeof(T), out asset.plugin);
+            Plugin plugin = null;
+            HostContext.Current?.PluginManager.RegisteredTypes.TryGetValue(typeof(T), out plugin);
+            var asset = new T { Scene = this, Plugin = plugin };
             assets.Add(asset);
             asset.Create();
             return asset;
@@ -39,9 +40,8 @@ namespace Warudo.Core.Scenes
 
     public abstract class Asset : Entity
     {
-        internal Plugin plugin;
         public Scene Scene { get; internal set; }
-        public Plugin Plugin => plugin;
+        public Plugin Plugin { get; internal set; }
         public bool Active { get; private set; }
 
         public void SetActive(bool active) => Active = active;
