@@ -49,6 +49,8 @@ public class AssetTests : IDisposable
         receiver.SetDataInput("Character", scene.AddAsset<CharacterAsset>());
 
         receiver.SetDataInput("Server", stream);
+        // Start runs on the first frame; a rig that arrives before it finds no retargeter.
+        EngineLoop.RunFrame();
         var client = Streams.AwaitSubscription(server, "Actor_1");
         var packet = TrackingServer.FrameEncoder.Packet(Streams.Frame);
         server.Send(packet, packet.Length, client);
