@@ -65,7 +65,7 @@ namespace TrackingServer
                 }
             });
 
-            Frame frame = null;
+            byte[] packet = null;
             var frameTime = DateTime.MinValue;
             var nextAnnouncement = DateTime.MinValue;
             while (true)
@@ -80,15 +80,14 @@ namespace TrackingServer
                     frameTime = File.GetLastWriteTime(framesPath);
                     try
                     {
-                        frame = Frame.Load(framesPath);
+                        packet = FrameEncoder.Packet(Frame.Load(framesPath));
                     }
-                    catch (Exception e) when (frame != null)
+                    catch (Exception e) when (packet != null)
                     {
-                        // A file caught half written keeps the last frame until it changes again.
+                        // A file caught half written keeps the last packet until it changes again.
                         Console.Error.WriteLine($"{name}: {framesPath}: {e.Message}");
                     }
                 }
-                var packet = FrameEncoder.Packet(frame);
                 foreach (var (subscriber, sent) in subscribers)
                 {
                     var end = sent == packets;
