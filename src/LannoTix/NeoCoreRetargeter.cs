@@ -435,7 +435,7 @@ namespace LannoTix
             var scalingFactor = targetHipHeight / rig.height;
             // Hips come first, because every later solve reads world positions of bones under
             // them.
-            GetBone(HumanBodyBones.Hips).position = target.transform.TransformPoint(rig.root_pos) * scalingFactor;
+            GetBone(HumanBodyBones.Hips).position = target.transform.TransformPoint(rig.root_pos * scalingFactor);
             SetBoneRotation(HumanBodyBones.Hips, rig.root_rot);
 
             // LEFT LEG

@@ -59,7 +59,7 @@ public class ReceiverTests : IDisposable
     }
 
     [Fact]
-    public void SubscriptionIsSentAtOnceThenEveryTwoSeconds()
+    public void SubscriptionIsSentAtOnceThenEveryTwoSecondsAndStartingAgainReplacesTheLoop()
     {
         var clock = Stopwatch.StartNew();
         var first = Subscribe();
@@ -67,6 +67,13 @@ public class ReceiverTests : IDisposable
 
         clock.Restart();
         Assert.Equal(first, Streams.AwaitSubscription(server, "Actor_1"));
+        Assert.InRange(clock.ElapsedMilliseconds, 1800, 2500);
+
+        // Started again halfway to the next send, only the new loop sends, 2 s after its first.
+        Thread.Sleep(1000);
+        clock.Restart();
+        var second = Subscribe();
+        Assert.Equal(second, Streams.AwaitSubscription(server, "Actor_1"));
         Assert.InRange(clock.ElapsedMilliseconds, 1800, 2500);
     }
 

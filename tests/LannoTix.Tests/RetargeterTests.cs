@@ -69,6 +69,11 @@ public class RetargeterTests
         AssertNear(new Vector3(0, 0, 0.53f), P(HumanBodyBones.RightHand) - P(HumanBodyBones.RightUpperArm));
         foreach (var bone in new[] { HumanBodyBones.LeftIndexProximal, HumanBodyBones.LeftIndexIntermediate, HumanBodyBones.LeftIndexDistal })
             Assert.NotEqual(Quaternion.identity, animator.GetBoneTransform(bone).localRotation);
+
+        // Away from the world origin only the rig's root is scaled, not the avatar's place.
+        animator.transform.position = new Vector3(5, 0, 0);
+        EngineLoop.RunFrame();
+        AssertNear(new Vector3(5.2f, 1f, 0.4f), P(HumanBodyBones.Hips));
         Object.Destroy(animator.gameObject);
     }
 

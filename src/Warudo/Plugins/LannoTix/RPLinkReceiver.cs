@@ -91,8 +91,10 @@ namespace Warudo.Plugins.LannoTix
             udp = new UdpClient();
             udp.Connect(endPoint);
             udp.StartReceiveLoop(OnData);
+            UdpClient client = udp;
 
-            // The subscription message "warudo:<subject>" is sent again every 2000 ms.
+            // The subscription message "warudo:<subject>" is sent again every 2000 ms, on this
+            // call's socket, so the loop ends when a later call or OnDestroy closes it.
             System.Threading.Tasks.Task.Run(Task_StartSubscribingLoop);
 
             async System.Threading.Tasks.Task Task_StartSubscribingLoop()
@@ -100,7 +102,7 @@ namespace Warudo.Plugins.LannoTix
                 byte[] subscribe_msg_bytes = Encoding.ASCII.GetBytes($"warudo:{subject}");
                 while (true)
                 {
-                    udp.Send(subscribe_msg_bytes, subscribe_msg_bytes.Length);
+                    client.Send(subscribe_msg_bytes, subscribe_msg_bytes.Length);
                     await System.Threading.Tasks.Task.Delay(2000);
                 }
             }
