@@ -27,16 +27,16 @@ namespace LannoTix
             var bytes = new BytesConsumer(buf);
             while (!bytes.Ended)
             {
-                var framtype = bytes.Consume<byte>();
+                var frameType = bytes.Consume<byte>();
                 // Byte 255 ends the session; any other unknown type byte yields INVALID without
                 // consuming a payload.
-                yield return framtype switch {
+                yield return frameType switch {
                     (byte)FrameType.MORPHS => (FrameType.MORPHS, ParseMorphFrame(bytes)),
                     (byte)FrameType.IKRIG => (FrameType.IKRIG, ParseIKRig(bytes)),
-                    255 => (FrameType.DISCONNECT, null),
+                    (byte)FrameType.DISCONNECT => (FrameType.DISCONNECT, null),
                     _ => (FrameType.INVALID, null),
                 };
-            };
+            }
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace LannoTix
         /// 10000, e.g. 7071 becomes 0.7071.
         /// </summary>
         private static Quaternion DeserializeQ(BytesConsumer bits) {
-            int lcs = bits.ConsumeBits(2, false);
+            int largestIndex = bits.ConsumeBits(2, false);
             // reconstruct largest component of quaternion
             var a = bits.ConsumeBits(14, true) / 10000f;
             var b = bits.ConsumeBits(14, true) / 10000f;
@@ -52,7 +52,7 @@ namespace LannoTix
             // The missing component follows from unit length; Abs keeps rounding error from
             // producing NaN when the sum slightly exceeds 1.
             var d = Mathf.Sqrt(Mathf.Abs(1f - (a * a + b * b + c * c)));
-            return lcs switch {
+            return largestIndex switch {
                 0 => new Quaternion(a, b, c, d),
                 1 => new Quaternion(d, b, c, a),
                 2 => new Quaternion(b, d, c, a),
@@ -66,30 +66,30 @@ namespace LannoTix
         /// 0.502.
         /// </summary>
         private static float[] ParseMorphFrame(BytesConsumer bytes) {
-            return bytes.Consume<byte>(68).ToArray().Select(v => v / 255f).ToArray();
+            return bytes.Consume<byte>(68).Select(v => v / (float)byte.MaxValue).ToArray();
         }
         
         public static IKRig ParseIKRig(BytesConsumer bytes) {
             bytes.Consume<byte>(); // discard id
             // Shorts are normalized by 32767, so 32767 maps to 1.0 and -16384 to about -0.5.
-            const int i = short.MaxValue;
+            const float max = short.MaxValue;
             var ikrig = new IKRig();
             ikrig.root_pos = bytes.Consume<Vector3>().FlipX();
             // Read order fixes meaning: 7 rotations, 4 directions, 6 chains, 10 fingers, matching
             // the index accessors in IKRig.
             ikrig.rots = Enumerable.Range(0, 7).Select(_ => DeserializeQ(bytes).FlipX()).ToArray();
-            ikrig.dirs = bytes.Consume<Vector3Int16>(4).ToArray().Select(v => (v / i).FlipX()).ToArray();
+            ikrig.dirs = bytes.Consume<Vector3Int16>(4).Select(v => (v / max).FlipX()).ToArray();
             ikrig.chains = Enumerable.Range(0, 6).Select(_ => new Chain {
-                direction = (bytes.Consume<Vector3Int16>() / i).FlipX(),
-                pole = (bytes.Consume<Vector3Int16>() / i).FlipX(),
-                len = bytes.Consume<short>() / (float)i
+                direction = (bytes.Consume<Vector3Int16>() / max).FlipX(),
+                pole = (bytes.Consume<Vector3Int16>() / max).FlipX(),
+                len = bytes.Consume<short>() / max
             }).ToArray();
             ikrig.fingers = Enumerable.Range(0, 10).Select(_ => new Chain {
-                direction = (bytes.Consume<Vector3Int16>() / i).FlipX(),
-                len = bytes.Consume<short>() / (float)i
+                direction = (bytes.Consume<Vector3Int16>() / max).FlipX(),
+                len = bytes.Consume<short>() / max
             }).ToArray();
             // Height spans 0..2, e.g. 32768 gives about 1.0.
-            ikrig.height = bytes.Consume<ushort>() / 65535f * 2;
+            ikrig.height = bytes.Consume<ushort>() / (float)ushort.MaxValue * 2;
             bytes.Consume<byte>(); // discard id
             return ikrig;
         }
