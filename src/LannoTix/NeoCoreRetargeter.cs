@@ -100,13 +100,13 @@ namespace LannoTix
             // in Update.
             targetHipHeight = this.target.transform.InverseTransformPoint(GetBone(HumanBodyBones.Hips).position).y;
 
-            var testString = string.Join("\n", Enum.GetValues(typeof(HumanBodyBones)).Cast<HumanBodyBones>().Select(bone => $"{bone}: {GetBone(bone) != null}"));
-            Debug.Log($"NeoCoreRetargeter: {name}\n{testString}");
+            var boneList = string.Join("\n", Enum.GetValues(typeof(HumanBodyBones)).Cast<HumanBodyBones>().Select(bone => $"{bone}: {GetBone(bone) != null}"));
+            Debug.Log($"NeoCoreRetargeter: {name}\n{boneList}");
         }
 
         public bool drawSkeleton = false;
         List<Action> draws = new List<Action>();
-        List<Action> drawsSummit = new List<Action>();
+        List<Action> drawsSubmitted = new List<Action>();
 
         /// <summary>
         /// The world rotation is root * q * rest. With autotransform false, q is taken as already
@@ -219,9 +219,7 @@ namespace LannoTix
             // point.
             var tPoseDirClarity = Mathf.Min(Mathf.Clamp(chain.pole.magnitude, 0.05f, 1.0f) / 0.1f, 1);
 
-            var mirror_root = mirror[root];
-
-            var mirror_shoulder = GetBone(mirror_root).position;
+            var mirror_shoulder = GetBone(mirror[root]).position;
             var base_bone_len = Vector3.Distance(GetBone(mirror[root]).position, GetBone(mirror[middle]).position);
             var mid_bone_len = Vector3.Distance(GetBone(mirror[middle]).position, GetBone(mirror[end]).position);
             var full_arm = (base_bone_len + mid_bone_len);
@@ -246,7 +244,7 @@ namespace LannoTix
 
                 // offset moves the reach origin between the parent and the root. 1 keeps the root
                 // itself and 0 uses the parent. Solving still starts from the real root position.
-                var root_pos = GetBone(root).parent.position + (GetBone(root).position - GetBone(root).parent.position) * offset;
+                var reach_origin = GetBone(root).parent.position + (GetBone(root).position - GetBone(root).parent.position) * offset;
                 var root_position = GetBone(root).position;
 
                 var base_bone_len = Vector3.Distance(GetBone(root).position, GetBone(middle).position);
@@ -256,7 +254,7 @@ namespace LannoTix
                 // the avatar's own limb length, so proportions carry over between rigs of
                 // different sizes.
                 var directionMagnitude = chain.direction.magnitude / chain.len;
-                var effector_pos = root_pos + worldSpaceChain.direction.normalized * (full_arm * directionMagnitude);
+                var effector_pos = reach_origin + worldSpaceChain.direction.normalized * (full_arm * directionMagnitude);
 
                 var pole_dir = worldSpaceChain.pole.normalized;
                 // The sag is the side of a right triangle whose hypotenuse is the full limb. For
@@ -354,7 +352,7 @@ namespace LannoTix
             }
         }
 
-        void SolveSpineIKChain(Chain chain, HumanBodyBones[] bones, Quaternion rotation_offset, bool v = false)
+        void SolveSpineIKChain(Chain chain, HumanBodyBones[] bones, Quaternion rotation_offset, bool twist = false)
         {
             try
             {
@@ -370,19 +368,19 @@ namespace LannoTix
             DrawParabola(GetBone(bones[0]).position, GetBone(bones[bones.Length - 1]).position, parabolaS, chain.pole);
 
             // poles has two entries, so this branch supports at most three bones.
-            if (v)
+            if (twist)
             {
-                var arm_dir_l = GetDirection(HumanBodyBones.LeftUpperLeg, HumanBodyBones.RightUpperLeg);
-                var arm_dir_r = GetDirection(HumanBodyBones.LeftUpperArm, HumanBodyBones.RightUpperArm);
-                var pole_l = Vector3.Cross(directionNormal, arm_dir_l);
-                var pole_r = Vector3.Cross(directionNormal, arm_dir_r);
+                var hip_dir = GetDirection(HumanBodyBones.LeftUpperLeg, HumanBodyBones.RightUpperLeg);
+                var shoulder_dir = GetDirection(HumanBodyBones.LeftUpperArm, HumanBodyBones.RightUpperArm);
+                var hip_pole = Vector3.Cross(directionNormal, hip_dir);
+                var shoulder_pole = Vector3.Cross(directionNormal, shoulder_dir);
                 // The lower spine's up vector blends the hip and shoulder lines 60/40, easing the
                 // twist from pelvis to chest.
-                pole_l = pole_l * 0.6f + pole_r * 0.4f;
+                hip_pole = hip_pole * 0.6f + shoulder_pole * 0.4f;
                 var poles = new Vector3[]
                 {
-                    pole_l,
-                    pole_r,
+                    hip_pole,
+                    shoulder_pole,
                 };
                 var prev = root_position;
                 var traveled_dist = 0f;
@@ -447,8 +445,8 @@ namespace LannoTix
             SolveIKChain(rig.r_leg, rig.l_leg, HumanBodyBones.RightUpperLeg, HumanBodyBones.RightLowerLeg, HumanBodyBones.RightFoot, Quaternion.Euler(-90, 0, 0), rig.r_foot_rot);
 
             // SPINE AND NECK (upper chest is used only when the avatar has one)
-            var neck_bones = GetBone(HumanBodyBones.UpperChest) != null ? new[] { HumanBodyBones.Spine, HumanBodyBones.Chest, HumanBodyBones.UpperChest } : new[] { HumanBodyBones.Spine, HumanBodyBones.Chest };
-            SolveSpineIKChain(rig.spine, neck_bones.ToArray(),
+            var spine_bones = GetBone(HumanBodyBones.UpperChest) != null ? new[] { HumanBodyBones.Spine, HumanBodyBones.Chest, HumanBodyBones.UpperChest } : new[] { HumanBodyBones.Spine, HumanBodyBones.Chest };
+            SolveSpineIKChain(rig.spine, spine_bones,
                 Quaternion.Euler(90, 0, 0) * Quaternion.Euler(0, 180, 0), true);
             SolveSpineIKChain(rig.neck, new[] { HumanBodyBones.Neck, HumanBodyBones.Head },
                 Quaternion.Euler(90, 0, 0), false);
@@ -494,7 +492,7 @@ namespace LannoTix
             // In the editor, lines are queued here and drawn later from OnDrawGizmos.
             if (Application.isEditor)
             {
-                SummitDraw(draws);
+                SubmitDraw(draws);
             }
         }
 
@@ -514,11 +512,11 @@ namespace LannoTix
             draws.Add(() => Debug.DrawLine(from, to, color));
         }
 
-        void SummitDraw(List<Action> draws)
+        void SubmitDraw(List<Action> draws)
         {
             // A copy is taken so that clearing the queue for the next frame keeps this frame's
             // lines for the gizmo pass.
-            drawsSummit = new(draws);
+            drawsSubmitted = new(draws);
             draws.Clear();
         }
 
@@ -532,8 +530,8 @@ namespace LannoTix
 
             // Each queued frame is drawn once and then cleared, so lines do not pile up across
             // repaints.
-            drawsSummit.ForEach(action => action());
-            drawsSummit.Clear();
+            drawsSubmitted.ForEach(action => action());
+            drawsSubmitted.Clear();
         }
 
         // snaps a direction to its dominant axis
@@ -544,17 +542,11 @@ namespace LannoTix
             var yAbs = Mathf.Abs(v.y);
             var zAbs = Mathf.Abs(v.z);
 
-            float ax, ay, az;
-
-            ax = xAbs;
-            ay = yAbs;
-            az = zAbs;
-
-            var max = Mathf.Max(ax, ay, az);
+            var max = Mathf.Max(xAbs, yAbs, zAbs);
 
             // Keeps only the largest-magnitude components with their signs. On a tie, more than
             // one axis survives.
-            return new Vector3(ax == max ? v.x : 0, ay == max ? v.y : 0, az == max ? v.z : 0);
+            return new Vector3(xAbs == max ? v.x : 0, yAbs == max ? v.y : 0, zAbs == max ? v.z : 0);
         }
 
     }
