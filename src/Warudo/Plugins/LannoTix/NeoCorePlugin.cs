@@ -57,9 +57,9 @@ namespace Warudo.Plugins.LannoTix
             {
                 // Each read drops expired servers, so callers see only recently announced ones.
                 // ToList snapshots the matches before any removal.
-                foreach (var i in _servers.Where((item) => item.Value.Expired()).ToList())
+                foreach (var expired in _servers.Where((item) => item.Value.Expired()).ToList())
                 {
-                    _servers.Remove(i.Key, out var _);
+                    _servers.Remove(expired.Key, out var _);
                 }
                 return _servers;
             }

@@ -95,9 +95,9 @@ namespace Warudo.Plugins.LannoTix
 
             // The subscription message "warudo:<subject>" is sent again every 2000 ms, on this
             // call's socket, so the loop ends when a later call or OnDestroy closes it.
-            System.Threading.Tasks.Task.Run(Task_StartSubscribingLoop);
+            System.Threading.Tasks.Task.Run(SubscribingLoop);
 
-            async System.Threading.Tasks.Task Task_StartSubscribingLoop()
+            async System.Threading.Tasks.Task SubscribingLoop()
             {
                 byte[] subscribe_msg_bytes = Encoding.ASCII.GetBytes($"warudo:{subject}");
                 while (true)
