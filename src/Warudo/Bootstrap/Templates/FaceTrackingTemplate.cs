@@ -172,10 +172,10 @@ namespace Warudo.Bootstrap.Templates
 
             // While untracked, default bone rotations replace the receiver's offsets.
             var defaultCharacterBoneRotationListNode = graph.AddNode<DefaultCharacterBoneRotationListNode>();
-            var switchRotationListNode2 = graph.AddNode<SwitchRotationListNode>();
-            graph.AddDataConnection(defaultCharacterBoneRotationListNode, "Output", switchRotationListNode2, "IfFalse");
-            graph.AddDataConnection(receiverNode, isTrackedPort, switchRotationListNode2, "Condition");
-            graph.AddDataConnection(receiverNode, boneRotationOffsetsPort, switchRotationListNode2, "IfTrue");
+            var switchRotationListNode = graph.AddNode<SwitchRotationListNode>();
+            graph.AddDataConnection(defaultCharacterBoneRotationListNode, "Output", switchRotationListNode, "IfFalse");
+            graph.AddDataConnection(receiverNode, isTrackedPort, switchRotationListNode, "Condition");
+            graph.AddDataConnection(receiverNode, boneRotationOffsetsPort, switchRotationListNode, "IfTrue");
             
 
             var mergeCharacterBoneRotationListNode = graph.AddNode<MergeCharacterBoneRotationListNode>();
@@ -199,7 +199,7 @@ namespace Warudo.Bootstrap.Templates
             // Each name must be an input port on the merge node.
             foreach (var bodyPart in finalBodyPartsToOffsetRotations)
             {
-                graph.AddDataConnection(switchRotationListNode2, "Output", mergeCharacterBoneRotationListNode, bodyPart);
+                graph.AddDataConnection(switchRotationListNode, "Output", mergeCharacterBoneRotationListNode, bodyPart);
             }
             
             var smoothRotationListNode = graph.AddNode<SmoothRotationListNode>();
@@ -208,8 +208,7 @@ namespace Warudo.Bootstrap.Templates
             
             var overrideCharacterBoneRotationOffsetsNode = graph.AddNode<OverrideCharacterBoneRotationOffsetsNode>();
             overrideCharacterBoneRotationOffsetsNode.SetDataInput("Character", character);
-            // The comparison is always true, so the smoothed rotations are always used.
-            graph.AddDataConnection(smoothRotationListNode, smoothRotationListNode == smoothRotationListNode ? "SmoothedRotations" : "OutputBoneRotations", overrideCharacterBoneRotationOffsetsNode, "BoneRotationOffsets");
+            graph.AddDataConnection(smoothRotationListNode, "SmoothedRotations", overrideCharacterBoneRotationOffsetsNode, "BoneRotationOffsets");
             // Chained after the blend shape node, so both run in order on each update.
             graph.AddFlowConnection(lastNode, "Exit", overrideCharacterBoneRotationOffsetsNode, "Enter");
             lastNode = overrideCharacterBoneRotationOffsetsNode;

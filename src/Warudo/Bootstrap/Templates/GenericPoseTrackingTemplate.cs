@@ -95,7 +95,7 @@ namespace Warudo.Bootstrap.Templates
                 if (receiverAsset is GenericTrackerAsset genericTrackerAsset)
                 {
                     genericTrackerAsset.SetDataInput(nameof(GenericTrackerAsset.MirroredTracking), 
-                        ((GenericPoseTrackingTemplateOptions)Options).MirroredTracking);
+                        options.MirroredTracking);
                 }
             }
             assets.AddRange(receiverAssets);
